@@ -150,6 +150,8 @@ namespace Garmetec.LNS.Plugin
 		InvalidObjectType,
 		CantFindObject,
 		CantSetProperty,
-		CantGetProperty
+		CantGetProperty,
+		ScopeNotSupported,
+		ScopeInvalid
 	};
 }

@@ -543,7 +543,7 @@ namespace Garmetec.LNS.Plugin
 				default:
 					if (!CommandSupported(commandId, classId))
 					{
-						throw new PluginException(EnumComponentErrs.ERR_COMMAND_NOT_SUPPORTED, Properties.Resources.IDS_ERR_COMMAND_NOT_SUPPORTED,
+						throw new PluginException(EnumComponentErrs.InvalidCommandId, Properties.Resources.IDS_ERR_COMMAND_NOT_SUPPORTED,
 							   GetType().Name, commandId, (int)commandId, classId, (short)classId, objectName);
 					}
 					
@@ -665,11 +665,11 @@ namespace Garmetec.LNS.Plugin
 
 				case ComponentAppScope.DeviceTemplate:
 				case ComponentAppScope.LonMarkObject:
-					throw new PluginException(EnumComponentErrs.ERR_SCOPE_NOT_SUPPORTED, Properties.Resources.IDS_ERR_SCOPE_NOT_SUPPORTED,
+					throw new PluginException(EnumComponentErrs.ScopeNotSupported, Properties.Resources.IDS_ERR_SCOPE_NOT_SUPPORTED,
 						command.Scope, (int)command.Scope, command.Name);
 
 				default:
-					throw new PluginException(EnumComponentErrs.ERR_SCOPE_INVALID, Properties.Resources.IDS_ERR_SCOPE_INVALID,
+					throw new PluginException(EnumComponentErrs.ScopeInvalid, Properties.Resources.IDS_ERR_SCOPE_INVALID,
 						command.Scope, (int)command.Scope, command.Name);
 			}
 
@@ -738,11 +738,11 @@ namespace Garmetec.LNS.Plugin
 
 				case ComponentAppScope.DeviceTemplate:
 				case ComponentAppScope.LonMarkObject:
-					throw new PluginException(EnumComponentErrs.ERR_SCOPE_NOT_SUPPORTED, Properties.Resources.IDS_ERR_SCOPE_NOT_SUPPORTED,
+					throw new PluginException(EnumComponentErrs.ScopeNotSupported, Properties.Resources.IDS_ERR_SCOPE_NOT_SUPPORTED,
 						command.Scope, (int)command.Scope, command.Name);
 
 				default:
-					throw new PluginException(EnumComponentErrs.ERR_SCOPE_INVALID, Properties.Resources.IDS_ERR_SCOPE_INVALID,
+					throw new PluginException(EnumComponentErrs.ScopeInvalid, Properties.Resources.IDS_ERR_SCOPE_INVALID,
 						command.Scope, (int)command.Scope, command.Name);
 			}
 
@@ -804,7 +804,7 @@ namespace Garmetec.LNS.Plugin
 				if(app.ComponentClassId == (short)command.ComponentClassId && 
 					app.CommandId == (int)command.CommandId)
 				{
-					if (String.Compare(app.RegisteredServer, PluginType.sClsId, true) == 0 ||
+					if (String.Compare(app.RegisteredServer, PluginType.ClassId, true) == 0 ||
 						String.Compare(app.RegisteredServer, PluginType.sProgId, true) == 0)
 					{
 						PluginFramework.Debug("Found existing matching ComponentApp({0}).", app.Name);
