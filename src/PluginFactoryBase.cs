@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Threading;
 
 // Plugin Activatior interface
 
@@ -91,7 +92,25 @@ namespace Garmetec.LNS.Plugin
             po.PluginType = _PluginType;
 
             // provide the created object to the underlying plug-in type
-            ppvObject = Marshal.GetComInterfaceForObject(po, typeof(ILnsPlugin));
+            ppvObject = GetComInterfaceForPlugin(po);
+        }
+
+        // Mono keeps an object reachable for as long as the thread that AddRef'd its COM wrapper
+        // lives, so a released plug-in would never be finalized and the server never end: there,
+        // the interface is taken on a short-lived thread.
+        private static IntPtr GetComInterfaceForPlugin(PluginObjectBase po)
+        {
+            IntPtr pItf = IntPtr.Zero;
+
+            if (Type.GetType("Mono.Runtime") == null)
+            {
+                return Marshal.GetComInterfaceForObject(po, typeof(ILnsPlugin));
+            }
+
+            Thread thread = new Thread(delegate() { pItf = Marshal.GetComInterfaceForObject(po, typeof(ILnsPlugin)); });
+            thread.Start();
+            thread.Join();
+            return pItf;
         }
 
         public void LockServer(bool bLock)

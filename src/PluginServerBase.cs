@@ -285,7 +285,7 @@ namespace Garmetec.LNS.Plugin
             else
             {
                 // unknown programmatic argument
-                PluginFramework.Warning("Unknown argument: {0}\nValid arguments are: -register, -unregister, -replugin, -unregplugin and -embedding", args[0]);
+                PluginFramework.Warning("Unknown argument: {0}\nValid arguments are: -register, -unregister, -regplugin, -unregplugin and -embedding", args[0]);
                 return ServerMode.SERVERMODE_REGISTER;
             }
         }
@@ -565,10 +565,10 @@ namespace Garmetec.LNS.Plugin
                     key.SetValue("ManufacturerName", info.ManufacturerName);
                     key.SetValue("Name", info.Name);
                     key.SetValue("Version", info.Version);
-                    key.SetValue("Scope", (int) info.Scope, RegistryValueKind.String);
-                    key.SetValue("MultiObject", (int) info.MultiObject, RegistryValueKind.String);
-                    key.SetValue("SingleInstance", (int) info.SingleInstance, RegistryValueKind.String);
-                    key.SetValue("Prelaunch", (int) info.Prelaunch, RegistryValueKind.String);
+                    key.SetValue("Scope", ((int) info.Scope).ToString(), RegistryValueKind.String);
+                    key.SetValue("MultiObject", ((int) info.MultiObject).ToString(), RegistryValueKind.String);
+                    key.SetValue("SingleInstance", ((int) info.SingleInstance).ToString(), RegistryValueKind.String);
+                    key.SetValue("Prelaunch", ((int) info.Prelaunch).ToString(), RegistryValueKind.String);
 
                     PluginFramework.Info("Registered the LNS Plug-In '{0}'.", info.PluginName);
                     count++;
