@@ -96,17 +96,11 @@ namespace Garmetec.LNS.Plugin
         }
 
         // Mono keeps an object reachable for as long as the thread that AddRef'd its COM wrapper
-        // lives, so a released plug-in would never be finalized and the server never end: there,
-        // the interface is taken on a short-lived thread.
+        // lives, so a released plug-in would never be finalized and the server never end: the
+        // interface is taken on a short-lived thread.
         private static IntPtr GetComInterfaceForPlugin(PluginObjectBase po)
         {
             IntPtr pItf = IntPtr.Zero;
-
-            if (Type.GetType("Mono.Runtime") == null)
-            {
-                return Marshal.GetComInterfaceForObject(po, typeof(ILnsPlugin));
-            }
-
             Thread thread = new Thread(delegate() { pItf = Marshal.GetComInterfaceForObject(po, typeof(ILnsPlugin)); });
             thread.Start();
             thread.Join();
