@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading;
+using System.Windows.Forms;
 using Garmetec.LNS.Plugin;
 using Microsoft.Win32;
 using Xunit;
@@ -16,37 +17,61 @@ namespace Garmetec.LNS.Plugin.Tests
         private static extern int CoGetClassObject(ref Guid rclsid, uint dwClsContext, IntPtr pServerInfo,
             ref Guid riid, [MarshalAs(UnmanagedType.Interface)] out IClassFactory ppv);
 
+        /// <summary>
+        /// Runs the test plug-in program with its .config, in a domain of its own with fresh counts:
+        /// Mono's Windows Forms ends the message loop of the thread that used it first.
+        /// </summary>
+        private static AppDomain RunProgram(params string[] args)
+        {
+            AppDomainSetup setup = new AppDomainSetup();
+            setup.ApplicationBase = Path.GetDirectoryName(typeof(ServerTests).Assembly.Location);
+            setup.ConfigurationFile = typeof(ServerTests).Assembly.Location + ".config";
+            AppDomain domain = AppDomain.CreateDomain("program", null, setup);
+            domain.ExecuteAssembly(typeof(ServerTests).Assembly.Location, args);
+            return domain;
+        }
+
         [Fact]
         public void EmbeddingServesUntilTheLastObjectAndLockAreReleased()
         {
-            // Run as a plug-in program, in a domain of its own with fresh counts: Mono's Windows
-            // Forms ends the message loop of the thread that used it first.
-            AppDomainSetup setup = new AppDomainSetup();
-            setup.ApplicationBase = Path.GetDirectoryName(typeof(ServerTests).Assembly.Location);
-            AppDomain domain = AppDomain.CreateDomain("server", null, setup);
-            domain.ExecuteAssembly(typeof(ServerTests).Assembly.Location, new string[] { "-embedding" });
+            AppDomain domain = RunProgram("-embedding");
 
-            Assert.Equal("created TestPlugin; served while locked; ended; revoked", domain.GetData("result"));
+            Assert.Equal("created TestPlugin; served while locked; ended; revoked; logged", domain.GetData("result"));
         }
 
         /// <summary>
-        /// The test plug-in program: serves TestPlugin while a host thread creates one plug-in,
-        /// locks the server, lets the plug-in go and unlocks the server.
+        /// The test plug-in program. With -embedding, it serves TestPlugin: once its message loop
+        /// runs, the host's calls, which COM makes on the server's thread, create a plug-in and lock
+        /// the server; then a thread of the host's sends a refused command, lets the plug-ins go and
+        /// unlocks the server.
         /// </summary>
         public static void Main(string[] args)
         {
+            if (args[0] != "-embedding")
+            {
+                new TestServer().Start(args);
+                AppDomain.CurrentDomain.SetData("registry", ReadRegistration());
+                return;
+            }
+
+            string result = "";
             bool ended = false;
+            IClassFactory factory = null;
             Thread host = new Thread(delegate()
             {
-                string result = "";
-                IClassFactory factory = GetClassFactory(10000);
-                Thread client = new Thread(delegate()
+                // a refused command, whose PluginException is logged, from a plug-in of its own
+                Thread refused = new Thread(delegate()
                 {
-                    result += "created " + TestPlugin.Create(factory).PluginType.tPlugin.Name;
+                    try
+                    {
+                        TestPlugin.Create(factory).SendCommand(EnumCommandIds.Online, EnumClassIds.AppDevice, "Plant");
+                    }
+                    catch (PluginException)
+                    {
+                    }
                 });
-                client.Start();
-                client.Join();
-                factory.LockServer(true);
+                refused.Start();
+                refused.Join();
 
                 for (int i = 0; i < 100 && PluginServerBase.ObjectsCount > 0; i++)
                 {
@@ -59,15 +84,34 @@ namespace Garmetec.LNS.Plugin.Tests
                 {
                     Thread.Sleep(100);
                 }
-                result += ended ? "; ended" : "; still running";
+                if (!ended)
+                {
+                    result += "; still running";
+                    Application.Exit();
+                    return;
+                }
+                result += "; ended";
                 result += GetClassFactory(0) == null ? "; revoked" : "; still registered";
-                AppDomain.CurrentDomain.SetData("result", result);
+                string log = RecordingListener.Log.ToString();
+                result += log.Contains("doesn't support the command Online") && log.Contains("Framework Server stopped.") ? "; logged" : "; not logged";
             });
-            host.Start();
+
+            EventHandler create = null;
+            create = delegate
+            {
+                Application.Idle -= create;
+                factory = GetClassFactory(0);
+                TestPlugin plugin = TestPlugin.Create(factory);
+                result += "created " + plugin.PluginType.tPlugin.Name;
+                factory.LockServer(true);
+                host.Start();
+            };
+            Application.Idle += create;
 
             new TestServer().Start(args);
             ended = true;
             host.Join();
+            AppDomain.CurrentDomain.SetData("result", result);
         }
 
         private static IClassFactory GetClassFactory(int timeout)
@@ -87,27 +131,49 @@ namespace Garmetec.LNS.Plugin.Tests
         }
 
         [Fact]
-        public void RegpluginWritesThePluginKeyAndUnregpluginRemovesIt()
+        public void AnUnknownArgumentStartsNothing()
         {
-            const string sKey = "SOFTWARE\\LonWorks\\LCA\\Plug-Ins\\Garmetec Test Plug-In";
+            new TestServer().Start("-bogus");
 
-            new TestServer().Start("-regplugin");
-            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(sKey))
+            Assert.Null(GetClassFactory(0));
+        }
+
+        /// <summary>
+        /// The plug-in's values under LCA's Plug-Ins key, then its COM server's: LocalServer32, the
+        /// LNS Plug-Ins category, InprocServer32; null where missing. Read in the program's domain,
+        /// since Mono's registry writes its changes out later.
+        /// </summary>
+        private static string[] ReadRegistration()
+        {
+            string[] values = new string[13];
+            string sClassKey = "CLSID\\" + typeof(TestPlugin).GUID.ToString("B");
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\LonWorks\\LCA\\Plug-Ins\\Garmetec Test Plug-In"))
             {
-                Assert.Equal(Marshal.GenerateProgIdForType(typeof(TestPlugin)), key.GetValue(null));
-                Assert.Equal("Tests the framework.", key.GetValue("Description"));
-                Assert.Equal("3.20", key.GetValue("LcaVersion"));
-                Assert.Equal("Garmetec", key.GetValue("ManufacturerName"));
-                Assert.Equal("TestPlugin", key.GetValue("Name"));
-                Assert.Equal("1.5", key.GetValue("Version"));
-                Assert.Equal("1", key.GetValue("Scope"));
-                Assert.Equal("-1", key.GetValue("MultiObject"));
-                Assert.Equal("-1", key.GetValue("SingleInstance"));
-                Assert.Equal("-1", key.GetValue("Prelaunch"));
+                string[] names = { "", "Description", "LcaVersion", "ManufacturerName", "Name", "Version",
+                                   "Scope", "MultiObject", "SingleInstance", "Prelaunch" };
+                for (int i = 0; key != null && i < names.Length; i++)
+                {
+                    values[i] = (string)key.GetValue(names[i]);
+                }
             }
+            using (RegistryKey key = Registry.ClassesRoot.OpenSubKey(sClassKey + "\\LocalServer32"))
+            {
+                values[10] = key == null ? null : (string)key.GetValue(null);
+            }
+            values[11] = Registry.ClassesRoot.OpenSubKey(sClassKey + "\\Implemented Categories\\" + PluginFramework.Registration.CATID_LnsPlugin) == null ? null : "category";
+            values[12] = Registry.ClassesRoot.OpenSubKey(sClassKey + "\\InprocServer32") == null ? null : "inproc";
+            return values;
+        }
 
-            new TestServer().Start("-unregplugin");
-            Assert.Null(Registry.LocalMachine.OpenSubKey(sKey));
+        [Fact]
+        public void RegpluginRegistersTheServerAndThePluginAndUnregpluginRemovesThem()
+        {
+            Assert.Equal(new string[] { Marshal.GenerateProgIdForType(typeof(TestPlugin)), "Tests the framework.", "3.20",
+                                        "Garmetec", "TestPlugin", "1.5", "1", "-1", "-1", "-1",
+                                        typeof(TestPlugin).Assembly.Location, "category", null },
+                RunProgram("-regplugin").GetData("registry"));
+
+            Assert.Equal(new string[13], RunProgram("-unregplugin").GetData("registry"));
         }
     }
 }

@@ -22,13 +22,13 @@ namespace Garmetec.LNS.Plugin.Tests
             }
         }
 
-        public static PluginCommand[] Commands = new PluginCommand[]
-        {
-            new PluginCommand("Browser", "Browses a device.", EnumCommandIds.Browse, EnumClassIds.AppDevice,
-                true, ComponentAppScope.ObjectServer),
-            new PluginCommand("Monitor", "Monitors a variable.", EnumCommandIds.Monitor, EnumClassIds.NetworkVariable,
-                false, ComponentAppScope.System)
-        };
+        public static readonly PluginCommand Browser = new PluginCommand("Browser", "Browses a device.",
+            EnumCommandIds.Browse, EnumClassIds.AppDevice, true, ComponentAppScope.ObjectServer);
+
+        public static readonly PluginCommand Monitor = new PluginCommand("Monitor", "Monitors a variable.",
+            EnumCommandIds.Monitor, EnumClassIds.NetworkVariable, false, ComponentAppScope.System);
+
+        public PluginCommand[] Commands = new PluginCommand[] { Browser, Monitor };
 
         public int Activations;
 
@@ -84,6 +84,24 @@ namespace Garmetec.LNS.Plugin.Tests
         public System.Collections.Generic.List<PluginTypeInfo> PluginTypes
         {
             get { return Plugins; }
+        }
+    }
+
+    /// <summary>
+    /// Records the framework's log, which the test program's .config switches on.
+    /// </summary>
+    public class RecordingListener : System.Diagnostics.TraceListener
+    {
+        public static readonly System.Text.StringBuilder Log = new System.Text.StringBuilder();
+
+        public override void Write(string message)
+        {
+            lock (Log) Log.Append(message);
+        }
+
+        public override void WriteLine(string message)
+        {
+            lock (Log) Log.AppendLine(message);
         }
     }
 }

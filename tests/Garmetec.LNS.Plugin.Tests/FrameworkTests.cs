@@ -1,0 +1,117 @@
+using System;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using Garmetec.LNS.Plugin;
+using Microsoft.Win32;
+using Xunit;
+
+namespace Garmetec.LNS.Plugin.Tests
+{
+    /// <summary>
+    /// A plug-in without the static PluginInfo property.
+    /// </summary>
+    public class PluginWithoutInfo : PluginObjectBase
+    {
+        public override PluginCommand[] PluginCommands
+        {
+            get { return new PluginCommand[0]; }
+        }
+    }
+
+    public class FrameworkTests
+    {
+        [Fact]
+        public void TheClassFactoryCreatesPluginsForILnsPluginOnly()
+        {
+            TestServer server = new TestServer();
+            server.Extract(typeof(TestPlugin));
+            PluginFactoryBase factory = new PluginFactoryBase(server.PluginTypes[0]);
+
+            Assert.Same(server.PluginTypes[0], TestPlugin.Create(factory).PluginType);
+
+            Guid iid = typeof(IClassFactory).GUID;
+            IntPtr unknown;
+            COMException error = Assert.Throws<COMException>(() => factory.CreateInstance(IntPtr.Zero, ref iid, out unknown));
+            Assert.Equal(unchecked((int)0x80004002), error.ErrorCode);
+        }
+
+        [Fact]
+        public void ExtractPluginInfoRefusesWhatIsNoPlugin()
+        {
+            TestServer server = new TestServer();
+
+            Assert.Throws<ArgumentException>(() => server.Extract());
+            Assert.Equal("tPlugins[0]", Assert.Throws<ArgumentException>(() => server.Extract(typeof(PluginFormBase))).ParamName);
+            ArgumentException error = Assert.Throws<ArgumentException>(() => server.Extract(typeof(PluginWithoutInfo)));
+            Assert.Contains("public static PluginWithoutInfo.PluginInfo", error.Message);
+        }
+
+        [Fact]
+        public void TemplateScopesNeedAProgramIdAndATemplateName()
+        {
+            Assert.Equal("programId", Assert.Throws<ArgumentNullException>(() => new PluginCommand("T", "", EnumCommandIds.Browse,
+                EnumClassIds.DeviceTemplate, false, ComponentAppScope.DeviceTemplate, null, "Thermostat")).ParamName);
+            Assert.Equal("deviceTemplateName", Assert.Throws<ArgumentNullException>(() => new PluginCommand("T", "", EnumCommandIds.Browse,
+                EnumClassIds.LonMarkObject, false, ComponentAppScope.LonMarkObject, "9F:FF:FF:05:00:00:00:00", "")).ParamName);
+            Assert.Throws<ArgumentOutOfRangeException>(() => new PluginCommand("T", "", EnumCommandIds.Browse,
+                EnumClassIds.AppDevice, false, (ComponentAppScope)7));
+        }
+
+        [Fact]
+        public void PluginExceptionTakesItsHresultFromTheComponentError()
+        {
+            PluginException error = new PluginException(EnumComponentErrs.ScopeInvalid, "Scope {0} of \"{1}\"", 7, "Browser");
+
+            Assert.Equal(unchecked((int)0x80044E29), error.ErrorCode);
+            Assert.Equal("Scope 7 of \"Browser\"", error.Message);
+        }
+
+        [Fact]
+        public void RegisteringTheFrameworkAddsTheLnsPluginsCategory()
+        {
+            const string sKey = "Component Categories\\{EE7131DD-AF66-4E4C-9394-8445627C9910}";
+            Type registration = typeof(PluginFramework.Registration);
+
+            CallRegistrationFunction(registration, typeof(ComRegisterFunctionAttribute));
+            using (RegistryKey key = Registry.ClassesRoot.OpenSubKey(sKey))
+            {
+                Assert.Equal("Garmetec LNS Plug-Ins", key.GetValue("409"));
+            }
+
+            CallRegistrationFunction(registration, typeof(ComUnregisterFunctionAttribute));
+            Assert.Null(Registry.ClassesRoot.OpenSubKey(sKey));
+        }
+
+        // As regasm does.
+        private static void CallRegistrationFunction(Type type, Type attribute)
+        {
+            foreach (MethodInfo method in type.GetMethods(BindingFlags.Static | BindingFlags.NonPublic))
+            {
+                if (method.IsDefined(attribute, false))
+                {
+                    method.Invoke(null, new object[] { type });
+                }
+            }
+        }
+
+        [Fact]
+        public void TheHostsPropertiesAreStoredAndReturned()
+        {
+            ILnsPlugin plugin = TestPlugin.Create();
+
+            plugin.UserName = "operator";
+            plugin.UserPrivileges = "admin";
+            plugin.UserSubsystem = 3;
+            plugin.Options = 5;
+            plugin.Language = "en";
+            plugin.Prelaunch = "1";
+            plugin.Batch = "0";
+            plugin.DevelopmentProgramId = "9F:FF:FF:05:00:00:00:00";
+
+            Assert.Equal(new object[] { "operator", "admin", 3, 5, "en", "1", "0", "9F:FF:FF:05:00:00:00:00" },
+                new object[] { plugin.UserName, plugin.UserPrivileges, plugin.UserSubsystem, plugin.Options,
+                               plugin.Language, plugin.Prelaunch, plugin.Batch, plugin.DevelopmentProgramId });
+            Assert.Equal(Assembly.GetEntryAssembly().GetName().Version.ToString(), plugin.Version);
+        }
+    }
+}
