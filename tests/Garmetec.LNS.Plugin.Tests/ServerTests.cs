@@ -45,7 +45,7 @@ namespace Garmetec.LNS.Plugin.Tests
         /// the server; then a thread of the host's sends a refused command, lets the plug-ins go and
         /// unlocks the server.
         /// </summary>
-        public static void Main(string[] args)
+        private static void Main(string[] args)
         {
             if (args[0] != "-embedding")
             {
