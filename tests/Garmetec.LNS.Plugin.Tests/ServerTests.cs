@@ -47,7 +47,11 @@ namespace Garmetec.LNS.Plugin.Tests
         /// </summary>
         private static void Main(string[] args)
         {
-            if (args[0] != "-embedding")
+            if (args.Length == 0)
+            {
+                Application.Idle += PressRegisterThenUnregister;
+            }
+            if (args.Length == 0 || args[0] != "-embedding")
             {
                 new TestServer().Start(args);
                 AppDomain.CurrentDomain.SetData("registry", ReadRegistration());
@@ -114,6 +118,31 @@ namespace Garmetec.LNS.Plugin.Tests
             AppDomain.CurrentDomain.SetData("result", result);
         }
 
+        /// <summary>
+        /// Once the registration window is up, presses its buttons as the user does, records the
+        /// registry and the status line after each, then closes the window.
+        /// </summary>
+        private static void PressRegisterThenUnregister(object sender, EventArgs e)
+        {
+            Application.Idle -= PressRegisterThenUnregister;
+            Form form = Application.OpenForms[0];
+            foreach (string button in new string[] { "Register", "Unregister" })
+            {
+                Control status = null;
+                foreach (Control control in form.Controls)
+                {
+                    if (control.Text == button)
+                    {
+                        ((Button)control).PerformClick();
+                    }
+                    status = control is Label ? control : status;
+                }
+                AppDomain.CurrentDomain.SetData(button, ReadRegistration());
+                AppDomain.CurrentDomain.SetData(button + " status", status.Text);
+            }
+            form.Close();
+        }
+
         private static IClassFactory GetClassFactory(int timeout)
         {
             Guid clsid = typeof(TestPlugin).GUID;
@@ -174,6 +203,30 @@ namespace Garmetec.LNS.Plugin.Tests
                 RunProgram("-regplugin").GetData("registry"));
 
             Assert.Equal(new string[13], RunProgram("-unregplugin").GetData("registry"));
+        }
+
+        [Fact]
+        public void TheRegistrationWindowRegistersAndUnregisters()
+        {
+            AppDomain domain = RunProgram();
+
+            string[] registered = (string[])domain.GetData("Register");
+            Assert.Equal(new string[] { "TestPlugin", typeof(TestPlugin).Assembly.Location, "category" },
+                new string[] { registered[4], registered[10], registered[11] });
+            Assert.Equal("Registered 1 plug-in(s).", domain.GetData("Register status"));
+            Assert.Equal(new string[13], domain.GetData("Unregister"));
+            Assert.Equal("Unregistered 1 plug-in(s).", domain.GetData("Unregister status"));
+        }
+
+        [Fact]
+        public void RegisterRegistersTheServerAloneAndUnregisterRemovesIt()
+        {
+            string[] server = new string[13];
+            server[10] = typeof(TestPlugin).Assembly.Location;
+            server[11] = "category";
+            Assert.Equal(server, RunProgram("-register").GetData("registry"));
+
+            Assert.Equal(new string[13], RunProgram("-unregister").GetData("registry"));
         }
     }
 }
