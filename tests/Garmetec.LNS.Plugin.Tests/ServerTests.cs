@@ -11,8 +11,6 @@ namespace Garmetec.LNS.Plugin.Tests
 {
     public class ServerTests
     {
-        const int REGDB_E_CLASSNOTREG = unchecked((int)0x80040154);
-
         [DllImport("ole32.dll")]
         private static extern int CoGetClassObject(ref Guid rclsid, uint dwClsContext, IntPtr pServerInfo,
             ref Guid riid, [MarshalAs(UnmanagedType.Interface)] out IClassFactory ppv);
@@ -95,7 +93,7 @@ namespace Garmetec.LNS.Plugin.Tests
                     return;
                 }
                 result += "; ended";
-                result += GetClassFactory(0) == null ? "; revoked" : "; still registered";
+                result += GetClassFactory() == null ? "; revoked" : "; still registered";
                 string log = RecordingListener.Log.ToString();
                 result += log.Contains("doesn't support the command Online") && log.Contains("Framework Server stopped.") ? "; logged" : "; not logged";
             });
@@ -104,7 +102,7 @@ namespace Garmetec.LNS.Plugin.Tests
             create = delegate
             {
                 Application.Idle -= create;
-                factory = GetClassFactory(0);
+                factory = GetClassFactory();
                 TestPlugin plugin = TestPlugin.Create(factory);
                 result += "created " + plugin.PluginType.tPlugin.Name;
                 factory.LockServer(true);
@@ -143,20 +141,13 @@ namespace Garmetec.LNS.Plugin.Tests
             form.Close();
         }
 
-        private static IClassFactory GetClassFactory(int timeout)
+        private static IClassFactory GetClassFactory()
         {
             Guid clsid = typeof(TestPlugin).GUID;
             Guid iid = typeof(IClassFactory).GUID;
             IClassFactory factory;
-            for (int waited = 0; ; waited += 100)
-            {
-                int hr = CoGetClassObject(ref clsid, (uint)CLSCTX.CLSCTX_LOCAL_SERVER, IntPtr.Zero, ref iid, out factory);
-                if (hr != REGDB_E_CLASSNOTREG || waited >= timeout)
-                {
-                    return factory;
-                }
-                Thread.Sleep(100);
-            }
+            CoGetClassObject(ref clsid, (uint)CLSCTX.CLSCTX_LOCAL_SERVER, IntPtr.Zero, ref iid, out factory);
+            return factory;
         }
 
         [Fact]
@@ -164,7 +155,7 @@ namespace Garmetec.LNS.Plugin.Tests
         {
             new TestServer().Start("-bogus");
 
-            Assert.Null(GetClassFactory(0));
+            Assert.Null(GetClassFactory());
         }
 
         /// <summary>
