@@ -70,28 +70,16 @@ namespace Garmetec.LNS.Plugin.Tests
         public void RegisteringTheFrameworkAddsTheLnsPluginsCategory()
         {
             const string sKey = "Component Categories\\{EE7131DD-AF66-4E4C-9394-8445627C9910}";
-            Type registration = typeof(PluginFramework.Registration);
+            RegistrationServices regasm = new RegistrationServices();
 
-            CallRegistrationFunction(registration, typeof(ComRegisterFunctionAttribute));
+            regasm.RegisterAssembly(typeof(PluginFramework).Assembly, AssemblyRegistrationFlags.None);
             using (RegistryKey key = Registry.ClassesRoot.OpenSubKey(sKey))
             {
                 Assert.Equal("Garmetec LNS Plug-Ins", key.GetValue("409"));
             }
 
-            CallRegistrationFunction(registration, typeof(ComUnregisterFunctionAttribute));
+            regasm.UnregisterAssembly(typeof(PluginFramework).Assembly);
             Assert.Null(Registry.ClassesRoot.OpenSubKey(sKey));
-        }
-
-        // As regasm does.
-        private static void CallRegistrationFunction(Type type, Type attribute)
-        {
-            foreach (MethodInfo method in type.GetMethods(BindingFlags.Static | BindingFlags.NonPublic))
-            {
-                if (method.IsDefined(attribute, false))
-                {
-                    method.Invoke(null, new object[] { type });
-                }
-            }
         }
 
         [Fact]
