@@ -990,9 +990,9 @@ namespace Garmetec.LNS.Plugin
 																default:
 																	if (paths.Length == 4)              return null;
 
-																	if (classId == EnumClassIds.ConfigProp) return appInterface.ConfigProperties[paths[4]];
+																	if (classId == EnumClassIds.ConfigProp && paths.Length == 5) return appInterface.ConfigProperties[paths[4]];
 
-																	if (classId == EnumClassIds.NetworkVariable ||
+																	if ((classId == EnumClassIds.NetworkVariable && paths.Length == 5) ||
 																		(classId == EnumClassIds.ConfigProps && paths.Length == 5) ||
 																		(classId == EnumClassIds.ConfigProp && paths.Length == 6))
 																	{
@@ -1017,7 +1017,7 @@ namespace Garmetec.LNS.Plugin
 
 																	if (paths.Length == 5)                  return null;
 
-																	if (classId == EnumClassIds.ConfigProp) return lonmarkObject.ConfigProperties[paths[5]];
+																	if (classId == EnumClassIds.ConfigProp && paths.Length == 6) return lonmarkObject.ConfigProperties[paths[5]];
 
 																	ILcaNetworkVariable networkVariable = (ILcaNetworkVariable)lonmarkObject.NetworkVariables[paths[5]];
 																	switch (classId)

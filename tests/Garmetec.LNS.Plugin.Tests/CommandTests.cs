@@ -143,23 +143,30 @@ namespace Garmetec.LNS.Plugin.Tests
                 new PluginCommand("Network", "", EnumCommandIds.Browse, EnumClassIds.Network, false, ComponentAppScope.ObjectServer),
                 new PluginCommand("System", "", EnumCommandIds.Browse, EnumClassIds.System, false, ComponentAppScope.ObjectServer),
                 TestPlugin.Browser,
-                TestPlugin.Monitor
+                TestPlugin.Monitor,
+                new PluginCommand("ConfigProp", "", EnumCommandIds.Browse, EnumClassIds.ConfigProp, false, ComponentAppScope.ObjectServer)
             };
 
             Send(EnumCommandIds.Browse, EnumClassIds.Network, "Plant");
             Send(EnumCommandIds.Browse, EnumClassIds.System, "Plant/Plant");
             Send(EnumCommandIds.Browse, EnumClassIds.AppDevice, "Plant/Plant/Floor1/Thermostat");
             Send(EnumCommandIds.Monitor, EnumClassIds.NetworkVariable, "Plant/Plant/Floor1/Thermostat/nvoTemp");
+            Send(EnumCommandIds.Browse, EnumClassIds.ConfigProp, "Plant/Plant/Floor1/Thermostat/nvoTemp/SCPTmaxSendTime");
+            Send(EnumCommandIds.Monitor, EnumClassIds.NetworkVariable, "Plant/Plant/Floor1/Thermostat/Sensor/nvoValue");
+            Send(EnumCommandIds.Browse, EnumClassIds.ConfigProp, "Plant/Plant/Floor1/Thermostat/Sensor/nvoValue/SCPTminDelta");
 
             LcaNetwork network = (LcaNetwork)_Lca.Networks["Plant"];
             LcaSystem system = (LcaSystem)network.Systems["Plant"];
             LcaAppDevice device = (LcaAppDevice)((LcaSubsystem)system.Subsystems["Floor1"]).AppDevices["Thermostat"];
-            Assert.Equal(new object[] { network, system, device, device.Interface.NetworkVariables["nvoTemp"] },
+            LcaNetworkVariable variable = (LcaNetworkVariable)device.Interface.NetworkVariables["nvoTemp"];
+            LcaNetworkVariable objectVariable = (LcaNetworkVariable)((LcaLonMarkObject)device.Interface.LonMarkObjects["Sensor"]).NetworkVariables["nvoValue"];
+            Assert.Equal(new object[] { network, system, device, variable, variable.ConfigProperties["SCPTmaxSendTime"],
+                                        objectVariable, objectVariable.ConfigProperties["SCPTminDelta"] },
                 _Plugin.Actions.Select(action => action.LcaObject));
-            PluginAction last = _Plugin.Actions.Last();
-            Assert.Equal(EnumCommandIds.Monitor, last.CommandId);
-            Assert.Equal(EnumClassIds.NetworkVariable, last.ComponentClassId);
-            Assert.Equal("Plant/Plant/Floor1/Thermostat/nvoTemp", last.ObjectName);
+            PluginAction monitor = _Plugin.Actions.ElementAt(3);
+            Assert.Equal(EnumCommandIds.Monitor, monitor.CommandId);
+            Assert.Equal(EnumClassIds.NetworkVariable, monitor.ComponentClassId);
+            Assert.Equal("Plant/Plant/Floor1/Thermostat/nvoTemp", monitor.ObjectName);
         }
 
         [Fact]
