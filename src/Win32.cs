@@ -100,7 +100,6 @@ namespace Garmetec.LNS.Plugin
 		/// The methods take the vtable slots after IUnknown's in declaration order, so
 		/// CreateInstance must stay before LockServer; riid is marshalled as a pointer to the Guid.
 		/// </summary>
-		[PreserveSig]
 		void CreateInstance(
 			[In] IntPtr pUnkOuter,
 			[In, MarshalAs(UnmanagedType.LPStruct)] ref Guid riid,

@@ -20,6 +20,9 @@ namespace Garmetec.LNS.Plugin.Tests
 
     public class FrameworkTests
     {
+        [UnmanagedFunctionPointer(CallingConvention.StdCall)]
+        private delegate int CreateInstanceSlot(IntPtr self, IntPtr pUnkOuter, ref Guid riid, out IntPtr ppvObject);
+
         [Fact]
         public void TheClassFactoryCreatesPluginsForILnsPluginOnly()
         {
@@ -33,6 +36,12 @@ namespace Garmetec.LNS.Plugin.Tests
             IntPtr unknown;
             COMException error = Assert.Throws<COMException>(() => factory.CreateInstance(IntPtr.Zero, ref iid, out unknown));
             Assert.Equal(unchecked((int)0x80004002), error.ErrorCode);
+
+            // a native client reads the HRESULT that CreateInstance returns through the factory's vtable
+            IntPtr pFactory = Marshal.GetComInterfaceForObject(factory, typeof(IClassFactory));
+            CreateInstanceSlot createInstance = (CreateInstanceSlot)Marshal.GetDelegateForFunctionPointer(
+                Marshal.ReadIntPtr(Marshal.ReadIntPtr(pFactory), 3 * IntPtr.Size), typeof(CreateInstanceSlot));
+            Assert.Equal(unchecked((int)0x80004002), createInstance(pFactory, IntPtr.Zero, ref iid, out unknown));
         }
 
         [Fact]
