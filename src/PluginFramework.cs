@@ -84,6 +84,7 @@ namespace Garmetec.LNS.Plugin
 
                 // Add a localized name for the category
                 catKey.SetValue("409", "Garmetec LNS Plug-Ins");
+                catKey.Close();
 
                 PluginFramework.Info("Registered the LNS Plug-Ins Component Category '{0}'", CATID_LnsPlugin);
             }
@@ -92,7 +93,7 @@ namespace Garmetec.LNS.Plugin
             static void UnregisterFramework(Type tClass)
             {
                 // Remove the LNS Plug-Ins Category from the 'Component Categories' key
-                Registry.ClassesRoot.DeleteSubKey("Component Categories\\" + CATID_LnsPlugin);
+                Registry.ClassesRoot.DeleteSubKey("Component Categories\\" + CATID_LnsPlugin, false);
 
                 PluginFramework.Info("Unregistered the LNS Plug-Ins Component Category '{0}'", CATID_LnsPlugin);
             }

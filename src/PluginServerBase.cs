@@ -442,6 +442,7 @@ namespace Garmetec.LNS.Plugin
                     if (serverKey != null)
                     {
                         serverKey.SetValue(null, sAssemblyLocation);
+                        serverKey.Close();
                     }
 
                     // update Implemented Categories for class to include
@@ -449,7 +450,8 @@ namespace Garmetec.LNS.Plugin
                     RegistryKey catKey = clsidKey.CreateSubKey("Implemented Categories");
                     if (catKey != null)
                     {
-                        catKey = catKey.CreateSubKey(CATID_LnsPlugin);
+                        catKey.CreateSubKey(CATID_LnsPlugin).Close();
+                        catKey.Close();
                     }
 
                     // delete the InProcServer32 sub-key reserved for InterOp
@@ -460,6 +462,7 @@ namespace Garmetec.LNS.Plugin
 
                     PluginFramework.Info("Registered the class '{0}' for out-of-process COM interop: '{1}' {2}",
                                          tClass.ToString(), sProgId, sClsId);
+                    clsidKey.Close();
                 }
             }
             catch (Exception e)
@@ -483,6 +486,7 @@ namespace Garmetec.LNS.Plugin
                 {
                     // remove registration only
                     key.DeleteSubKeyTree("LocalServer32");
+                    key.Close();
                 }
 
                 PluginFramework.Info("Unregistered the class '{0}' for out-of-process COM interop: '{1}' {2}",
@@ -558,17 +562,19 @@ namespace Garmetec.LNS.Plugin
                 try
                 {                    
                     // open registry path to HKLM/Software/LonWorks/LCA/Plug-Ins/{PlugIn Name} key
-                    RegistryKey key = Registry.LocalMachine.CreateSubKey("SOFTWARE\\LonWorks\\LCA\\Plug-Ins\\" + info.PluginName);
-                    key.SetValue(null, pluginTypeInfo.sProgId);
-                    key.SetValue("Description", info.Description);
-                    key.SetValue("LcaVersion", info.LcaVersion);
-                    key.SetValue("ManufacturerName", info.ManufacturerName);
-                    key.SetValue("Name", info.Name);
-                    key.SetValue("Version", info.Version);
-                    key.SetValue("Scope", ((int) info.Scope).ToString(), RegistryValueKind.String);
-                    key.SetValue("MultiObject", ((int) info.MultiObject).ToString(), RegistryValueKind.String);
-                    key.SetValue("SingleInstance", ((int) info.SingleInstance).ToString(), RegistryValueKind.String);
-                    key.SetValue("Prelaunch", ((int) info.Prelaunch).ToString(), RegistryValueKind.String);
+                    using (RegistryKey key = Registry.LocalMachine.CreateSubKey("SOFTWARE\\LonWorks\\LCA\\Plug-Ins\\" + info.PluginName))
+                    {
+                        key.SetValue(null, pluginTypeInfo.sProgId);
+                        key.SetValue("Description", info.Description);
+                        key.SetValue("LcaVersion", info.LcaVersion);
+                        key.SetValue("ManufacturerName", info.ManufacturerName);
+                        key.SetValue("Name", info.Name);
+                        key.SetValue("Version", info.Version);
+                        key.SetValue("Scope", ((int) info.Scope).ToString(), RegistryValueKind.String);
+                        key.SetValue("MultiObject", ((int) info.MultiObject).ToString(), RegistryValueKind.String);
+                        key.SetValue("SingleInstance", ((int) info.SingleInstance).ToString(), RegistryValueKind.String);
+                        key.SetValue("Prelaunch", ((int) info.Prelaunch).ToString(), RegistryValueKind.String);
+                    }
 
                     PluginFramework.Info("Registered the LNS Plug-In '{0}'.", info.PluginName);
                     count++;
@@ -594,8 +600,10 @@ namespace Garmetec.LNS.Plugin
                 try
                 {
                     // open registry path to HKLM/Software/LonWorks/LCA/Plug-Ins/{PlugIn Name} key
-                    RegistryKey key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\LonWorks\\LCA\\Plug-Ins", true);
-                    key.DeleteSubKeyTree(info.PluginName);
+                    using (RegistryKey key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\LonWorks\\LCA\\Plug-Ins", true))
+                    {
+                        key.DeleteSubKeyTree(info.PluginName);
+                    }
 
                     PluginFramework.Info("Unregistered the LNS Plug-In '{0}'", info.PluginName);
                     count++;
