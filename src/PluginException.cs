@@ -47,7 +47,7 @@ namespace Garmetec.LNS.Plugin
         /// </summary>
         /// <param name="message">Error message.</param>
         public PluginException(string message)
-            : this(message, (EnumComponentErrs)20000)
+            : this(message, EnumComponentErrs.Generic)
         {
         }
 
@@ -79,7 +79,7 @@ namespace Garmetec.LNS.Plugin
         /// the <see cref="System.IConvertible"/> methods, such as <see cref="System.IConvertible.ToBoolean()"/>.
         /// </param>
         public PluginException(string format, params object[] args)
-            : this(string.Format(format, args), (EnumComponentErrs)20000)
+            : this(string.Format(format, args), EnumComponentErrs.Generic)
         {
         }
         #endregion Construction

@@ -75,7 +75,7 @@ namespace Garmetec.LNS.Plugin
             PluginFramework.Debug("PluginFactoryBase({0}) servicing request to create object and return interface '{1}' (TID: {2})",
                                   _PluginType.tPlugin.Name, riid.ToString(), PluginServerBase.GetCurrentThreadId());
 
-            ppvObject = new IntPtr(0);
+            ppvObject = IntPtr.Zero;
 
             if (riid != typeof(ILnsPlugin).GUID &&
                 riid != PluginServerBase.IID_IDispatch &&
