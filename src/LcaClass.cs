@@ -100,7 +100,7 @@ namespace Garmetec.LNS.Plugin
             // Null until OpenNetwork has opened a network, and null again after CloseNetwork
             // closes it; a network whose system then failed to open stays recorded here.
             get { return _Network; }
-            internal set { _Network = (LcaNetwork)value; }
+            internal set { _Network = value; }
         }
 
         /// <summary>
@@ -111,7 +111,7 @@ namespace Garmetec.LNS.Plugin
         public LcaSystem System
         {
             get { return _System; }
-            internal set { _System = (LcaSystem)value; }
+            internal set { _System = value; }
         }
 
         #endregion Properties

@@ -214,12 +214,9 @@ namespace Garmetec.LNS.Plugin
 		{
 			get
 			{
-				FormWindowState winState;
 				if (m_PluginForm != null)
 				{
-					winState = (FormWindowState)(m_PluginForm.GetProperty("WindowState"));
-
-					m_Minimized = (winState == FormWindowState.Minimized);
+					m_Minimized = ((FormWindowState)m_PluginForm.GetProperty("WindowState") == FormWindowState.Minimized);
 				}
 
 				PluginFramework.Info("PluginObjectBase: Get Property: Minimized = {0}", m_Minimized);
@@ -855,10 +852,8 @@ namespace Garmetec.LNS.Plugin
 				PluginFramework.Info("ComponentApp with name \"{0}\" already exists - using \"{1}\" instead.", command.Name, sName);
 			}
 
-			LcaComponentApp componentApp;
-			
 			PluginFramework.Debug("Creating new ComponentApp(\"{0}\").", sName);
-			componentApp = (LcaComponentApp)componentApps.Add(sName, PluginType.sProgId, (short)command.ComponentClassId);
+			LcaComponentApp componentApp = (LcaComponentApp)componentApps.Add(sName, PluginType.sProgId, (short)command.ComponentClassId);
 
 			UpdateComponentApp(componentApp, command);
 
@@ -1034,7 +1029,6 @@ namespace Garmetec.LNS.Plugin
 												}
 										}
 									}
-									break;
 							}
 							break;
 					}

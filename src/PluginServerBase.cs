@@ -323,20 +323,16 @@ namespace Garmetec.LNS.Plugin
         {
             get
             {
-                int i;
-
                 Monitor.Enter(typeof(PluginServerBase));
 
                 try
                 {
-                    i = s_iObjsInUse;
+                    return s_iObjsInUse;
                 }
                 finally
                 {
                     Monitor.Exit(typeof(PluginServerBase));
                 }
-
-                return i;
             }
         }
 
@@ -358,20 +354,16 @@ namespace Garmetec.LNS.Plugin
         {
             get
             {
-                int i;
-
                 Monitor.Enter(typeof(PluginServerBase));
 
                 try
                 {
-                    i = s_iServerLocks;
+                    return s_iServerLocks;
                 }
                 finally
                 {
                     Monitor.Exit(typeof(PluginServerBase));
                 }
-
-                return i;
             }
         }
 
