@@ -99,15 +99,15 @@ namespace Garmetec.LNS.Plugin
             else
             {
                 Type t = this.GetType();
-                PropertyInfo mi = t.GetProperty(sPropertyName);
+                PropertyInfo pi = t.GetProperty(sPropertyName);
 
-                if (mi == null)
+                if (pi == null)
                 {
                     PluginFramework.Error("Failed to find public property: {0}!", sPropertyName);
                     return null;
                 }
 
-                return mi.GetValue(this, null);
+                return pi.GetValue(this, null);
             }
         }
 
@@ -125,15 +125,15 @@ namespace Garmetec.LNS.Plugin
             else
             {
                 Type t = this.GetType();
-                PropertyInfo mi = t.GetProperty(sPropertyName);
+                PropertyInfo pi = t.GetProperty(sPropertyName);
 
-                if (mi == null)
+                if (pi == null)
                 {
                     PluginFramework.Error("Failed to find public property: {0}!", sPropertyName);
                     return;
                 }
 
-                mi.SetValue(this, value, null);
+                pi.SetValue(this, value, null);
             }
         }
 
